@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using CommonLib;
-using CommonLib.LogLib;
 
 namespace DllSystemMan
 {
