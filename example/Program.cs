@@ -17,15 +17,13 @@ namespace DllSystemMan.Example
 
         private static uint m_nMediaID;
 
-        static int AddToken(AuthAgent agent, Guid parent_uuid, STREAM_TYPE nStreamType, MAN_TYPE nReqMan, string strWhat)
+        static void AddToken(AuthAgent agent, Guid parent_uuid, STREAM_TYPE nStreamType, MAN_TYPE nReqMan, string strWhat)
         {
             // a request carries a SearchAuthority first and the requester on top of its stack
             RequestObj ReqObj = new RequestObj();
             ReqObj.m_lstData.Add(new SearchAuthority { ParentUuid = parent_uuid, m_nStreamType = nStreamType });
             ReqObj.m_stkManType.Push(nReqMan);
-            int nResult = agent.AddToken(ref ReqObj);
-            Console.WriteLine("AddToken, {0}: {1}", strWhat, nResult);
-            return nResult;
+            Console.WriteLine("AddToken, {0}: {1}", strWhat, agent.AddToken(ref ReqObj));
         }
 
         static void PrintCounts(DeviceAuthStatus status, Guid mg1, Guid mg2)
