@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using System.Threading;
 using CommonLib;
 using CommonLib.Control;
 
@@ -152,10 +151,8 @@ namespace DllSystemMan
         /// <returns></returns>
         public int DeleteToken(Guid parent_uuid, STREAM_TYPE nStreamType, MAN_TYPE nReqMan)
         {
-            bool bLock = false;
-            try
+            lock (m_lstToken)
             {
-                Monitor.Enter(m_lstToken, ref bLock);
                 foreach (AuthToken token in m_lstToken)
                 {
                     if (token.m_ParentUuid == parent_uuid && token.m_nStreamType == nStreamType && token.m_nReqMan == nReqMan)
@@ -166,11 +163,6 @@ namespace DllSystemMan
                         return ERROR_CODE.SUCCESS;
                     }
                 }
-            }
-            finally
-            {
-                if (bLock)
-                    Monitor.Exit(m_lstToken);
             }
 
             // Returned when no token matches all three keys.
