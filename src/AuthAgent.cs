@@ -30,10 +30,10 @@ namespace DllSystemMan
             /// </summary>
             public AuthToken(ref RequestObj ReqObj)
             {
-                if (ReqObj.m_lstData.Count > 0 && ReqObj.m_lstData[0].GetType() == typeof(CommonLib.Control.SearchAuthority))
+                if (ReqObj.m_lstData.Count > 0 && ReqObj.m_lstData[0].GetType() == typeof(SearchAuthority))
                 {
-                    m_ParentUuid = ((CommonLib.Control.SearchAuthority)ReqObj.m_lstData[0]).ParentUuid;
-                    m_nStreamType = ((CommonLib.Control.SearchAuthority)ReqObj.m_lstData[0]).m_nStreamType;
+                    m_ParentUuid = ((SearchAuthority)ReqObj.m_lstData[0]).ParentUuid;
+                    m_nStreamType = ((SearchAuthority)ReqObj.m_lstData[0]).m_nStreamType;
                 }
                 m_nReqMan = ReqObj.PeekLastManType();
                 m_ReqObj = ReqObj;
